@@ -1,4 +1,3 @@
-using DSAClientCore.Controllers.Detection;
 using DSAClientCore.Models;
 using Intel.DSA.CommonCore.Interfaces;
 using Intel.DSA.CommonCore.Rules.Enums;

@@ -6,8 +6,6 @@ using Intel.DSA.CommonCore.Rules.Enums;
 using Intel.DSA.CommonCore.Rules.Interfaces;
 using Intel.DSA.CommonCore.Rules.Models;
 using Intel.DSA.CommonCore.Rules.Models.Ssd;
-using Intel.DSA.CommonCore.Rules.Models.Update;
-using Intel.DSA.CommonCore.Services;
 using Intel.DSA.Common;
 using Intel.DSA.Common.Rules.Enums;
 using Intel.DSA.Rules.Controllers;

@@ -196,7 +196,7 @@ namespace Intel.DSA.Rules.Example
 
         private static void PrintUpdate(MutableUpdate update)
         {
-            Console.WriteLine($"  {update.Id}:{update.Name} {update.DisplayVersion} released {update.ReleaseDate} for {update.HardwareId}{(update.IsBlocked ? ", blocked" : "")}");
+            Console.WriteLine($"  {update.Id}:{update.Name} {update.DisplayVersion} released {update.ReleaseDate} for {update.HardwareId}, {(update.IsBlocked ? "blocked" : "not blocked")}");
             if (update.AssociatedIdentifiers.Count > 0)
             {
                 Console.WriteLine($"    devices: {string.Join(", ", update.AssociatedIdentifiers)}");

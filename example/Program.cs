@@ -118,10 +118,15 @@ namespace Intel.DSA.Rules.Example
                             continue;
                         }
                         bool getOemCustomized = Decide(ruleSets, (IRuleEvents r, out bool get) => r.NeedToGetOemCustomized(component, out get), false);
-                        pairs.Add(new DeviceDriverConfigurationPair { Device = device, Configuration = configuration, MatchedComponent = component });
-                        // The OEM flag is only looked up when a rule set asks for it.
                         Driver driver = new DriverController().GetMostRecentNonMicrosoftDriver(device, Logging, Telemetry);
-                        pairs.Last().MostRecentNonMicrosoftDriver = getOemCustomized || driver == null ? driver : driver with { IsOemCustomizedNoDetect = null };
+                        pairs.Add(new DeviceDriverConfigurationPair
+                        {
+                            Device = device,
+                            Configuration = configuration,
+                            MatchedComponent = component,
+                            // The OEM flag is only looked up when a rule set asks for it.
+                            MostRecentNonMicrosoftDriver = getOemCustomized || driver == null ? driver : driver with { IsOemCustomizedNoDetect = null },
+                        });
                     }
                 }
             }

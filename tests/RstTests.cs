@@ -146,6 +146,12 @@ namespace Intel.DSA.Rules.Tests
             Detect(rst, [Vmd(Intel("18.1.0.1006"))], Package(401, "19.5.1.1040"));
 
             Assert.Equal(["Manufacturer", "Device Id", "Provider", "Name", "Version", "Date"], StorageComponent(rst).Attributes.Select(a => a.Name));
+
+            var partial = ("system-gather-translations.json", JsonSerializer.Serialize(new Dictionary<string, string> { ["Manufacturer"] = "Maker" }));
+            rst = Host.Load<Rst>(Host.Files(Config(Rule(1, "17", "18", "19.5.1.1040")), partial));
+            Detect(rst, [Vmd(Intel("18.1.0.1006"))], Package(401, "19.5.1.1040"));
+
+            Assert.Equal(["Maker", "Device Id", "Provider", "Name", "Version", "Date"], StorageComponent(rst).Attributes.Select(a => a.Name));
         }
     }
 }

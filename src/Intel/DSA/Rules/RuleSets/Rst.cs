@@ -175,7 +175,7 @@ namespace Intel.DSA.Rules.RuleSets
 			Localization.SetThreadCulture(_userLanguage);
 
 			// This can be null if the translations file is missing or unreadable. Each attribute
-			// name then falls back to its English default.
+			// name that it lacks then falls back to its English default.
 			var systemGatherTranslations = GetSystemGatherTranslations();
 			if (rstComponent == null)
 			{
@@ -205,42 +205,42 @@ namespace Intel.DSA.Rules.RuleSets
 				{
 					// Attributes are component details, show device and driver details.
 					Category = "DeviceDetails",
-					Name = systemGatherTranslations?["Manufacturer"] ?? "Manufacturer",
+					Name = systemGatherTranslations?.GetValueOrDefault("Manufacturer") ?? "Manufacturer",
 					Value = _rstMatch.DeviceManufacturer,
 					ResourceKey = "Manufacturer",
 				});
 				rstComponent.Attributes.Add(new MutableComponentAttribute()
 				{
 					Category = "DeviceDetails",
-					Name = systemGatherTranslations?["PNPDeviceID"] ?? "Device Id",
+					Name = systemGatherTranslations?.GetValueOrDefault("PNPDeviceID") ?? "Device Id",
 					Value = _rstMatch.DeviceId,
 					ResourceKey = "PNPDeviceID",
 				});
 				rstComponent.Attributes.Add(new MutableComponentAttribute()
 				{
 					Category = "DriverDetails",
-					Name = systemGatherTranslations?["DriverProviderName"] ?? "Provider",
+					Name = systemGatherTranslations?.GetValueOrDefault("DriverProviderName") ?? "Provider",
 					Value = _rstMatch.DriverProvider,
 					ResourceKey = "DriverProviderName",
 				});
 				rstComponent.Attributes.Add(new MutableComponentAttribute()
 				{
 					Category = "DriverDetails",
-					Name = systemGatherTranslations?["DriverName"] ?? "Name",
+					Name = systemGatherTranslations?.GetValueOrDefault("DriverName") ?? "Name",
 					Value = _rstMatch.DriverName,
 					ResourceKey = "DriverName",
 				});
 				rstComponent.Attributes.Add(new MutableComponentAttribute()
 				{
 					Category = "DriverDetails",
-					Name = systemGatherTranslations?["DriverVersion"] ?? "Version",
+					Name = systemGatherTranslations?.GetValueOrDefault("DriverVersion") ?? "Version",
 					Value = _rstMatch.DriverVersion,
 					ResourceKey = "DriverVersion",
 				});
 				rstComponent.Attributes.Add(new MutableComponentAttribute()
 				{
 					Category = "DriverDetails",
-					Name = systemGatherTranslations?["DriverDate"] ?? "Date",
+					Name = systemGatherTranslations?.GetValueOrDefault("DriverDate") ?? "Date",
 					Value = _rstMatch.DriverDate,
 					ResourceKey = "DriverDate",
 				});

@@ -168,6 +168,14 @@ namespace Intel.DSA.Rules.Tests
         }
 
         [Fact]
+        public void CommentsAreSkippedAndAnEmptyMappingFileGivesAnEmptyMap()
+        {
+            Assert.Single(Configuration(tools: Tools("<!-- tools -->", Tool()), strict: true).GetFirmwareTools());
+            Assert.Equal("004C", Configuration(FirmwareMapping.Replace("<Platform>", "<!-- platform --><Platform>")).GetFirmwareMap().GetLatestVersion("SSD X1", null, "002C"));
+            Assert.Null(Configuration("<FirmwareMapping />").GetFirmwareMap().GetLatestVersion("SSD X1", null, "002C"));
+        }
+
+        [Fact]
         public void ConfigIdMapsServeTheirConfigIdAndTheCommonMapServesDrivesWithout()
         {
             SsdFirmwareConfigurationController configuration = Configuration(Mapping(

@@ -127,9 +127,13 @@ namespace Intel.DSA.Rules.Controllers.Detection
             XmlController xmlController = new();
             SsdDriveFirmwareData ssdDriveFirmwareData = new();
 
-            // Only the first child of the root is read, so any further platform records are
-            // ignored.
-            XmlNode platformRecord = xmlDocument.DocumentElement.ChildNodes[0];
+            // Only the first element child of the root is read, so any further platform records
+            // are ignored. A root without one gives an empty map.
+            XmlNode? platformRecord = xmlDocument.DocumentElement.SelectSingleNode("*");
+            if (platformRecord == null)
+            {
+                return ssdDriveFirmwareData;
+            }
 
             string modelName;
             string oem;
@@ -266,10 +270,14 @@ namespace Intel.DSA.Rules.Controllers.Detection
             XmlNode toolRecord = xmlDocument.DocumentElement;
 
             string name, resourceId, guid;
-            // Iterates all root children, including comments and whitespace nodes, which then fail
-            // the name check.
+            // Iterates all root children; comments are skipped and any other node without a name
+            // fails the name check.
             foreach (XmlNode product in toolRecord)
             {
+                if (product.NodeType == XmlNodeType.Comment)
+                {
+                    continue;
+                }
                 if (!xmlController.ReadStringValue(product[CommonCore.Rules.Constants.FtNameElement], out name))
                 {
                     if (StrictFileValidation)

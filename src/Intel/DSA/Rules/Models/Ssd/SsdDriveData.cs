@@ -37,8 +37,10 @@ namespace Intel.DSA.Rules.Models.Ssd {
                     }
                 }
 
-                // An identical drive passes the check above and is added again as a second entry.
-                drives.Add(drive);
+                // An identical drive passes the check above and is kept only once.
+                if (existingConflictingDrive == null) {
+                    drives.Add(drive);
+                }
             } else {
                 this._data.Add(model, new List<SsdDrive>() { drive });
             }

@@ -62,12 +62,12 @@ namespace Intel.DSA.Rules.Controllers.Detection
             var firmwareTools = SsdFirmwareAdditionalConfiguration.GetFirmwareTools();
 
             // Counted but never read; the returned list alone carries the result.
-            var foundPrograsses = 0;
+            var foundPrograms = 0;
             foreach (var firmwareTool in firmwareTools)
             {
                 var version = DetectProgram(firmwareTool);
                 if (version != null)
-                    foundPrograsses++;
+                    foundPrograms++;
 
                 // Tools that are not installed are still added, with a null version, so callers
                 // can tell "known but absent" from "unknown".
@@ -143,16 +143,15 @@ namespace Intel.DSA.Rules.Controllers.Detection
             {
                 // Device paths are compared without regard to case, so "\\.\PHYSICALDRIVE5" and
                 // "\\.\PhysicalDrive5" match.
-                var deviceDesination = node.Children.Any(n => n.ResourceKey == SYSTEM_INVENTORY_DEVICE_PATH_RES_KEY &&
-                                                              n.Value.Equals(devicePath, StringComparison.OrdinalIgnoreCase));
-                if (deviceDesination)
+                var devicePathMatches = node.Children.Any(n => n.ResourceKey == SYSTEM_INVENTORY_DEVICE_PATH_RES_KEY &&
+                                                               n.Value.Equals(devicePath, StringComparison.OrdinalIgnoreCase));
+                if (devicePathMatches)
                 {
                     // Only the first storage node whose path matches is used; if it has no PNP id,
                     // the lookup below finds nothing and null is returned, and later nodes are not
                     // tried.
                     var storageNodeDeviceId = node.Children.FirstOrDefault(n => n.ResourceKey == SYSTEM_INVENTORY_PNP_DEVICE_ID_RES_KEY)?.Value;
-                    var scsiDevice = scsiDevices.FirstOrDefault(d => d.DeviceId.Equals(storageNodeDeviceId, StringComparison.OrdinalIgnoreCase));
-                    return scsiDevice;
+                    return scsiDevices.FirstOrDefault(d => d.DeviceId.Equals(storageNodeDeviceId, StringComparison.OrdinalIgnoreCase));
                 }
             }
             return null;

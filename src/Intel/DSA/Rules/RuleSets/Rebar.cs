@@ -237,10 +237,10 @@ namespace Intel.DSA.Rules.RuleSets
 
 				// A null result means either ShowMessage was false or the conversion threw, so no
 				// entry is added in those cases.
-				Message arcMessages = ConvertDetectionOutputToMessage(detectionOutput, manufacturerName, manufacturerUri);
-                if (arcMessages != null)
+				Message arcMessage = ConvertDetectionOutputToMessage(detectionOutput, manufacturerName, manufacturerUri);
+                if (arcMessage != null)
 				{
-					messages.Add(arcMessages);
+					messages.Add(arcMessage);
 				}
 			}
 			else
@@ -272,7 +272,7 @@ namespace Intel.DSA.Rules.RuleSets
 			notifications = new List<Notification>();
 
 			// Firmware resizable Bar not enable
-			var unsupportedDeviceMessage = messages.FirstOrDefault(m => (int)m.Id == (int)MessageIds.ArcResizableBarNotEnabled);
+			var unsupportedDeviceMessage = messages.FirstOrDefault(m => m.Id == MessageIds.ArcResizableBarNotEnabled);
 			if (unsupportedDeviceMessage != null)
 			{
 				notifications.Add(new Notification

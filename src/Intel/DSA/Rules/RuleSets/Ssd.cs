@@ -156,7 +156,7 @@ namespace Intel.DSA.Rules.RuleSets {
         /// <summary>
         /// Adds the toolbox GUID and an extra update message to a program-and-configuration pair.
         /// </summary>
-        private class SsdFirmwareToolConfigurationPair : ProgramProgramConfigurationPair {
+        private class SsdFirmwareToolConfigurationPair : ProgramConfigurationPair {
             /// <summary>
             /// GUID for OEM SSD Toolbox.
             /// </summary>
@@ -174,10 +174,10 @@ namespace Intel.DSA.Rules.RuleSets {
         /// <summary>
         /// Adds the installed program version to the base configuration pair.
         /// </summary>
-        private class ProgramProgramConfigurationPair : ComponentConfigurationPair {
+        private class ProgramConfigurationPair : ComponentConfigurationPair {
             internal string InstalledVersion { get; }
 
-            internal ProgramProgramConfigurationPair(string installedVersion, SoftwareConfiguration programConfiguration, SoftwareConfigurationComponent matchedComponent)
+            internal ProgramConfigurationPair(string installedVersion, SoftwareConfiguration programConfiguration, SoftwareConfigurationComponent matchedComponent)
                 : base(programConfiguration, matchedComponent) {
                 this.InstalledVersion = installedVersion;
             }

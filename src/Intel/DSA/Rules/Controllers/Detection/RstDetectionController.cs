@@ -48,8 +48,7 @@ namespace Intel.DSA.Rules.Controllers.Detection
             // A package counts as RST when the first detection value of its first component is
             // "RST", compared without case; a configuration with no components or no detection
             // values throws here.
-            var rstConfigs = customConfigurations.Where(c => c.Components.First().DetectionValues.First().Equals("RST", StringComparison.OrdinalIgnoreCase));
-            var customRsts = rstConfigs.ToList();
+            var customRsts = customConfigurations.Where(c => c.Components.First().DetectionValues.First().Equals("RST", StringComparison.OrdinalIgnoreCase)).ToList();
             // No RST packages offered means nothing to install, so the rule file is not consulted
             // at all.
             if (customRsts.Count == 0)
@@ -170,16 +169,16 @@ namespace Intel.DSA.Rules.Controllers.Detection
                     SoftwareConfigurationComponent softwareConfigurationComponent = configuration.Components.First();
                     // Both versions go through the same comparison mask so only the masked fields
                     // are compared.
-                    int[] mask = MaskController.ApplyComparisonMask(driver.Version, softwareConfigurationComponent.VersionComparisonMask, _logging);
+                    int[] driverVersion = MaskController.ApplyComparisonMask(driver.Version, softwareConfigurationComponent.VersionComparisonMask, _logging);
 
                     string localeSpecificVersion = SoftwareConfigurationHelper.GetVersion(configuration, softwareConfigurationComponent);
                     int[] rstVersion = MaskController.ApplyComparisonMask(localeSpecificVersion, softwareConfigurationComponent.VersionComparisonMask, _logging);
 
                     _logging.TraceInformation("Comparing RST software configuration Version " + rstVersion.ToVersionString() +
-                        " to driver Version " + mask.ToVersionString(), GetType(), "GetUpdate");
+                        " to driver Version " + driverVersion.ToVersionString(), GetType(), "GetUpdate");
                     // An installed driver equal to or newer than the package is not an update, and
                     // no later rule is tried.
-                    if (CommonCore.Helpers.Common.CompareVersions(mask, rstVersion, _logging) >= 0)
+                    if (CommonCore.Helpers.Common.CompareVersions(driverVersion, rstVersion, _logging) >= 0)
                     {
                         _logging.TraceInformation($"{configuration.Id} is not an update.", GetType(), "GetUpdate");
                         return null;

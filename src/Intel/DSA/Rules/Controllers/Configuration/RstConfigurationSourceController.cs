@@ -54,11 +54,9 @@ namespace Intel.DSA.Rules.Controllers.Configuration
                 RstConfigJson config = JsonSerializer.Deserialize<RstConfigJson>(controlData, options);
                 // Rules are sorted by ascending Order so later consumers can evaluate them in
                 // sequence; OrderBy is stable, so equal orders keep their file order.
-                config.Rules = config.Rules.OrderBy((r => r.Order)).ToList();
-                
-                var rstConfig = new RstConfig(config);
+                config.Rules = config.Rules.OrderBy(r => r.Order).ToList();
 
-                return rstConfig;
+                return new RstConfig(config);
             }
             catch (ArgumentNullException ex)
             {

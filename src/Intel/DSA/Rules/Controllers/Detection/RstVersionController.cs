@@ -17,8 +17,7 @@ namespace Intel.DSA.Rules.Controllers.Detection
             // the text is not a valid version.
             if (rstConfigVersion.Contains("."))
             {
-                Version version = new(rstConfigVersion);
-                return version;
+                return new Version(rstConfigVersion);
             }
             else
             {

@@ -411,11 +411,10 @@ namespace Intel.DSA.Rules.Controllers.Detection
                             continue;
                         }
                     }
-                    SsdFirmwareToolOs actualOs = new()
+                    item.SupportedOses.Add(new SsdFirmwareToolOs
                     {
                         DsaId = dsaId,
-                    };
-                    item.SupportedOses.Add(actualOs);
+                    });
                 }
                 // A tool whose OS list is empty or wholly invalid is treated as unusable.
                 if (item.SupportedOses.Count == 0)

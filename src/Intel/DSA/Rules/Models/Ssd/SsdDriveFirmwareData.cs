@@ -13,8 +13,7 @@ namespace Intel.DSA.Rules.Models.Ssd {
         /// </summary>
         public void AddMaps(string moduleName, List<FirmwareMap> maps) {
             var firmwareModule = moduleName.ToUpperInvariant();
-            if (this._data.ContainsKey(firmwareModule)) {
-            } else {
+            if (!this._data.ContainsKey(firmwareModule)) {
                 this._data.Add(firmwareModule, maps);
             }
         }

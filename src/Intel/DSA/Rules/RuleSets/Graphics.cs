@@ -20,7 +20,7 @@ namespace Intel.DSA.Rules.RuleSets
     public class Graphics : IRuleSet, IRuleEvents
     {
         #region Members
-        private ConfigurationController _configurationController { get; set; }
+        private ConfigurationController _configurationController;
         private const string GRAPHICS_DEVICE_COMPONENT_CATEGORY = "Graphics";
         #endregion
 

@@ -35,10 +35,8 @@ namespace Intel.DSA.Rules.Models.Ssd {
                         throw new Exception("Cannot distinguish between " + existingConflictingDrive.Model + "." + existingConflictingDrive.ConfigId +
                                             " and " + drive.Model + "." + drive.ConfigId);
                     }
-                }
-
-                // An identical drive passes the check above and is kept only once.
-                if (existingConflictingDrive == null) {
+                    // An identical drive passes the check above and is kept only once.
+                } else {
                     drives.Add(drive);
                 }
             } else {

@@ -47,7 +47,7 @@ namespace Intel.DSA.Rules.Models.Ssd {
 
             // In the late of dev environment, the configid read from nvme drive might be null and ProductModuleName and ConfigId in data
             // in the firmwaremaps.json will be the same as well
-            var firmwareMap = firmwareMaps.Find(m => (m.ConfigId == null && configId == null) || string.Equals(m.ConfigId, configId, StringComparison.OrdinalIgnoreCase));
+            var firmwareMap = firmwareMaps.Find(m => string.Equals(m.ConfigId, configId, StringComparison.OrdinalIgnoreCase));
             if (firmwareMap == null) {
                 return null;
             }
